@@ -22,6 +22,7 @@ public partial class COpenGL : NativeWindow, IDisposable
         CreateParams cp = new CreateParams();
 
         // Set the position on the form
+        cp.Caption = "";
         cp.X = 0;
         cp.Y = 0;
         cp.Height = iHeight;
@@ -31,10 +32,11 @@ public partial class COpenGL : NativeWindow, IDisposable
         cp.Parent = parentForm.Handle;
 
         // Create as a child of the specified parent and OpenGL compliant
-        cp.Style = 0x40000000|0x10000000|0x04000000|0x02000000;
+        cp.Style = 0x40000000|0x04000000|0x02000000;
 
         // Create the actual window
         this.CreateHandle(cp);
+        Module1.ShowWindow((WindowHandle*)(this.Handle.ToPointer()), 5);
 
         this.m_hDC = Module1.GetDC((WindowHandle*)(this.Handle.ToPointer()));
         if (m_hDC != null)

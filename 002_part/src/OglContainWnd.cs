@@ -110,8 +110,15 @@ public class OglContainWnd : Form
     /// </summary>
     /// <param name="sender"></param>
     /// <param name="e"></param>
-    private void OglContainWnd_Load(object sender, EventArgs e)
+    private unsafe void OglContainWnd_Load(object sender, EventArgs e)
     {
+        this.formTestogl = new COpenGL(this, this.button1.Left, this.ClientSize.Height);
+
+        this.m_oglRenderer = (OglMdlRenderer*)System.Runtime.InteropServices.Marshal.AllocHGlobal(112);
+        *this.m_oglRenderer = new OglMdlRenderer();
+        Module1.abi = this.m_oglRenderer;
+
+        myTimer.Start();
     }
 
     /// <summary>
@@ -127,7 +134,7 @@ public class OglContainWnd : Form
     /// Sets the MDL resource file.
     /// </summary>
     /// <param name="name"></param>
-    public unsafe bool ChangeMDL(NativeText* name)
+    public unsafe bool ChangeMDL(WStr* name)
     {
         return Module1.atz(this.m_oglRenderer, name);
     }
@@ -137,7 +144,7 @@ public class OglContainWnd : Form
     /// </summary>
     /// <param name="folder">The new folder path</param>
     /// <param name="gamename">the new game</param>
-    public unsafe void ChangePaths(NativeText* folder, NativeText* gamename)
+    public unsafe void ChangePaths(WStr* folder, WStr* gamename)
     {
         Module1.aua(this.m_oglRenderer, folder, gamename);
     }
