@@ -72,7 +72,7 @@ internal static unsafe partial class Module1
 
     internal static int SetPixelFormat(DeviceContextHandle* hdc, int format, PIXELFORMATDESCRIPTOR* ppfd)
     {
-        return ChoosePixelFormat(hdc, ppfd) == format ? 1 : 0;
+        return *(int*)(visual + 8) == format ? 1 : 0;
     }
 
     internal static RenderContextHandle* wglCreateContext(DeviceContextHandle* hdc)
