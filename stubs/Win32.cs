@@ -58,7 +58,7 @@ internal static unsafe partial class Module1
     /// <summary>Maps the window and its parent, which holds it.</summary>
     internal static int ShowWindow(WindowHandle* hwnd, int nCmdShow)
     {
-        XQueryTree(display, (IntPtr)hwnd, out IntPtr root, out IntPtr parent, out IntPtr children, out int count);
+        XQueryTree(display, (IntPtr)hwnd, out _, out IntPtr parent, out _, out _);
         XMapWindow(display, (IntPtr)hwnd);
         return XMapWindow(display, parent);
     }

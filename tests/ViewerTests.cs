@@ -75,8 +75,7 @@ public unsafe class ViewerTests : IDisposable
         ((Button)viewer.Controls[1]).PerformClick(); // +
         Assert.True(ModelPixels() > shown);
         ((Button)viewer.Controls[0]).PerformClick(); // -
-        ((Button)viewer.Controls[0]).PerformClick();
-        Assert.True(ModelPixels() < shown);
+        Assert.Equal(shown, ModelPixels());
     }
 
     [Fact]

@@ -114,7 +114,7 @@ public class OglContainWnd : Form
     {
         this.formTestogl = new COpenGL(this, this.button1.Left, this.ClientSize.Height);
 
-        this.m_oglRenderer = (OglMdlRenderer*)System.Runtime.InteropServices.Marshal.AllocHGlobal(112);
+        this.m_oglRenderer = (OglMdlRenderer*)Module1.@new(112ul);
         *this.m_oglRenderer = new OglMdlRenderer();
         Module1.abi = this.m_oglRenderer;
 

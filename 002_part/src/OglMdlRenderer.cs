@@ -208,6 +208,14 @@ internal static unsafe partial class Module1
     }
 
     /// <summary>
+    /// C++'s operator new.
+    /// </summary>
+    internal static void* @new(ulong size)
+    {
+        return (void*)Marshal.AllocHGlobal((int)size);
+    }
+
+    /// <summary>
     /// C++'s sized operator delete.
     /// </summary>
     internal static void delete(void* pointer, ulong size)
