@@ -49,7 +49,7 @@ public partial class COpenGL : NativeWindow, IDisposable
     public virtual void Render()
     {
         Module1.glClearColor(0.8f, 0.8f, 0.8f, 1f);
-        Module1.glClear((uint)(0x00000100 | 0x00004000));
+        Module1.glClear(0x00000100 | 0x00004000);
     }
 
     public unsafe void SwapOpenGLBuffers()

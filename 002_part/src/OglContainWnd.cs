@@ -173,11 +173,10 @@ public class OglContainWnd : Form
 
         Module1.atx(this.m_oglRenderer);
 
-        OglMdlRenderer* mOglRenderer = this.m_oglRenderer;
-        if (mOglRenderer != null)
+        if (this.m_oglRenderer != null)
         {
             Module1.abi = null;
-            Module1.delete(mOglRenderer, 112ul);
+            Module1.delete(this.m_oglRenderer, 112ul);
         }
 
             this.m_oglRenderer = null;

@@ -10,9 +10,8 @@ namespace BelsaRio.Stubs
             // Get the first available constructor
             var ctor = typeof(T).GetConstructors()[0];
             var args = new object[2];
-            var ctorParams = args;
-            ctorParams[0] = (typeof(INativeObject).GetProperty("Handle") ?? typeof(INativeObject).GetProperty("NativePointer")).GetValue(val, null);
-            ctorParams[1] = true;
+            args[0] = (typeof(INativeObject).GetProperty("Handle") ?? typeof(INativeObject).GetProperty("NativePointer")).GetValue(val, null);
+            args[1] = true;
             return (T)ctor.Invoke(args);
         }
     }
