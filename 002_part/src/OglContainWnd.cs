@@ -31,7 +31,7 @@ public class OglContainWnd : Form
 
             // Create a timer every 100ms for calling glActions
             myTimer = new Timer();
-            myTimer.Tick += Application_Idle__2;
+            myTimer.Tick += myTimer_Tick;
             myTimer.Interval = 100;
 
             clean = true;
@@ -49,7 +49,7 @@ public class OglContainWnd : Form
             components.Dispose();
     }
 
-    private unsafe void Application_Idle__2(object sender, EventArgs e)
+    private unsafe void myTimer_Tick(object sender, EventArgs e)
     {
         this.formTestogl.Render();
         Module1.aty(this.m_oglRenderer);
