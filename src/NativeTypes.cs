@@ -9,12 +9,12 @@ public struct WStr
 
     public static unsafe void Assign(WStr* target, WStr* source)
     {
-        Module1.avv(target, source);
+        Module1.Assign(target, source);
     }
 
     public static unsafe void Release(WStr* target)
     {
-        Module1.avw(target);
+        Module1.Release(target);
     }
 }
 
@@ -38,12 +38,12 @@ internal struct BitmapInfo
 
     public static unsafe void Assign(BitmapInfo* target, BitmapInfo* source)
     {
-        Module1.axj(target, source);
+        Module1.Assign(target, source);
     }
 
     public static unsafe void Release(BitmapInfo* target)
     {
-        Module1.axk(target);
+        Module1.Release(target);
     }
 }
 

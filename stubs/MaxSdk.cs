@@ -5,28 +5,28 @@ using System.Runtime.InteropServices;
 internal static unsafe partial class Module1
 {
     /// <summary>WStr's copy-assignment: the text into a new buffer, the old one freed.</summary>
-    internal static void avv(WStr* target, WStr* source)
+    internal static void Assign(WStr* target, WStr* source)
     {
         IntPtr text = Marshal.StringToHGlobalUni(new string(*(char**)source));
-        avw(target);
+        Release(target);
         *(IntPtr*)target = text;
     }
 
     /// <summary>WStr's destructor: frees its text.</summary>
-    internal static void avw(WStr* target)
+    internal static void Release(WStr* target)
     {
         Marshal.FreeHGlobal(*(IntPtr*)target);
         *(IntPtr*)target = IntPtr.Zero;
     }
 
     /// <summary>BitmapInfo's copy-assignment; a BitmapInfo here owns nothing.</summary>
-    internal static void axj(BitmapInfo* target, BitmapInfo* source)
+    internal static void Assign(BitmapInfo* target, BitmapInfo* source)
     {
         *target = *source;
     }
 
     /// <summary>BitmapInfo's destructor.</summary>
-    internal static void axk(BitmapInfo* target)
+    internal static void Release(BitmapInfo* target)
     {
     }
 
