@@ -52,7 +52,7 @@ public class OglContainWnd : Form
     private unsafe void myTimer_Tick(object sender, EventArgs e)
     {
         this.formTestogl.Render();
-        Module1.aty(this.m_oglRenderer);
+        Module1.Draw(this.m_oglRenderer);
         this.formTestogl.SwapOpenGLBuffers();
     }
 
@@ -116,7 +116,7 @@ public class OglContainWnd : Form
 
         this.m_oglRenderer = (OglMdlRenderer*)Module1.@new(112ul);
         *this.m_oglRenderer = new OglMdlRenderer();
-        Module1.abi = this.m_oglRenderer;
+        Module1.current = this.m_oglRenderer;
 
         myTimer.Start();
     }
@@ -136,7 +136,7 @@ public class OglContainWnd : Form
     /// <param name="name"></param>
     public unsafe bool ChangeMDL(WStr* name)
     {
-        return Module1.atz(this.m_oglRenderer, name);
+        return Module1.LoadMdl(this.m_oglRenderer, name);
     }
 
     /// <summary>
@@ -146,7 +146,7 @@ public class OglContainWnd : Form
     /// <param name="gamename">the new game</param>
     public unsafe void ChangePaths(WStr* folder, WStr* gamename)
     {
-        Module1.aua(this.m_oglRenderer, folder, gamename);
+        Module1.SetPaths(this.m_oglRenderer, folder, gamename);
     }
 
     /// <summary>
@@ -154,28 +154,28 @@ public class OglContainWnd : Form
     /// </summary>
     public unsafe void CleanAll__()
     {
-            Module1.aub(this.m_oglRenderer);
+            Module1.FreeModel(this.m_oglRenderer);
     }
 
     private unsafe void button1_Click(object sender, EventArgs e)
     {
-        Module1.auc(this.m_oglRenderer, -40f);
+        Module1.Zoom(this.m_oglRenderer, -40f);
     }
 
     private unsafe void button2_Click(object sender, EventArgs e)
     {
-        Module1.auc(this.m_oglRenderer, 40f);
+        Module1.Zoom(this.m_oglRenderer, 40f);
     }
 
     private unsafe void OglContainWnd_FormClosing(object sender, FormClosingEventArgs e)
     {
         myTimer.Stop();
 
-        Module1.atx(this.m_oglRenderer);
+        Module1.Shutdown(this.m_oglRenderer);
 
         if (this.m_oglRenderer != null)
         {
-            Module1.abi = null;
+            Module1.current = null;
             Module1.delete(this.m_oglRenderer, 112ul);
         }
 

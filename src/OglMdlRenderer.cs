@@ -20,7 +20,7 @@ internal unsafe struct OglMdlRenderer
 
 internal static unsafe partial class Module1
 {
-    internal static OglMdlRenderer* abi; //The renderer in use.
+    internal static OglMdlRenderer* current; //The renderer in use.
 
     private const string OpenGL = "opengl32.dll";
 
@@ -64,9 +64,9 @@ internal static unsafe partial class Module1
     /// <summary>
     /// Shuts the renderer down: frees the model and the paths.
     /// </summary>
-    internal static void atx(OglMdlRenderer* renderer)
+    internal static void Shutdown(OglMdlRenderer* renderer)
     {
-        aub(renderer);
+        FreeModel(renderer);
         WStr.Release(&renderer->folder);
         WStr.Release(&renderer->gamename);
     }
@@ -74,7 +74,7 @@ internal static unsafe partial class Module1
     /// <summary>
     /// Draws the loaded model lit, seen from its front (+X) with Source's Z up.
     /// </summary>
-    internal static void aty(OglMdlRenderer* renderer)
+    internal static void Draw(OglMdlRenderer* renderer)
     {
         glEnable(0x0B71); // GL_DEPTH_TEST
         glEnable(0x0B50); // GL_LIGHTING
@@ -101,9 +101,9 @@ internal static unsafe partial class Module1
     /// <summary>
     /// Compiles folder/gamename/name into a display list and puts the camera on its bounds.
     /// </summary>
-    internal static bool atz(OglMdlRenderer* renderer, WStr* name)
+    internal static bool LoadMdl(OglMdlRenderer* renderer, WStr* name)
     {
-        aub(renderer);
+        FreeModel(renderer);
         List<float> drawn = new List<float>(); //position and normal of each triangle corner
         try
         {
@@ -184,7 +184,7 @@ internal static unsafe partial class Module1
     /// <summary>
     /// Sets the folder and the game in which MDL names are looked up.
     /// </summary>
-    internal static void aua(OglMdlRenderer* renderer, WStr* folder, WStr* gamename)
+    internal static void SetPaths(OglMdlRenderer* renderer, WStr* folder, WStr* gamename)
     {
         WStr.Assign(&renderer->folder, folder);
         WStr.Assign(&renderer->gamename, gamename);
@@ -193,7 +193,7 @@ internal static unsafe partial class Module1
     /// <summary>
     /// Frees the loaded model's display list.
     /// </summary>
-    internal static void aub(OglMdlRenderer* renderer)
+    internal static void FreeModel(OglMdlRenderer* renderer)
     {
         glDeleteLists(renderer->list, 1);
         renderer->list = 0;
@@ -202,7 +202,7 @@ internal static unsafe partial class Module1
     /// <summary>
     /// Moves the camera by distance: closer where it is negative.
     /// </summary>
-    internal static void auc(OglMdlRenderer* renderer, float distance)
+    internal static void Zoom(OglMdlRenderer* renderer, float distance)
     {
         renderer->distance += distance;
     }

@@ -90,7 +90,7 @@ public unsafe class ViewerTests : IDisposable
     public void CloseFreesRenderer()
     {
         viewer.Close();
-        Assert.True(Module1.abi == null);
+        Assert.True(Module1.current == null);
     }
 
     private class Node : INativeObject
